@@ -1,0 +1,9 @@
+namespace CommUtility.Utils.FileUtils
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class DirectoryUtil
+    {
+    }
+}
