@@ -8,8 +8,8 @@ using NPOI.SS.Util;
 namespace CommUtility.Utils.OfficeUtils
 {
     /// <summary>
-    /// Wraps one .xlsx workbook. The constructor creates none, so FromStream must succeed before
-    /// any other member is used; otherwise xssfworkbook is null and calls throw.
+    /// Wraps one .xlsx workbook. The constructor creates an empty one; FromStream replaces it with
+    /// the workbook that it loads.
     /// </summary>
     public class ExcelUtil07
     {
@@ -152,9 +152,9 @@ namespace CommUtility.Utils.OfficeUtils
             XSSFSheet sheet = xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet;
             System.Data.DataTable table = new System.Data.DataTable();
             //先确定表头列
-            XSSFRow headerRow = sheet.GetRow(0 + firstRowIdx) as XSSFRow;
-            // The header row is taken from absolute row firstRowIdx, and it fixes the column
-            // count. If that row is missing, this line throws.
+            XSSFRow headerRow = sheet.GetRow(sheet.FirstRowNum + firstRowIdx) as XSSFRow;
+            // The header row is taken from row firstRowIdx counted from the sheet's first row, and
+            // it fixes the column count. If that row is missing, this line throws.
             int cellCount = headerRow.LastCellNum;
 
             // Header cells must hold strings because StringCellValue is read. Duplicate header
@@ -217,7 +217,9 @@ namespace CommUtility.Utils.OfficeUtils
 
         public ExcelUtil07(string company = "", string fileName = "")
         {
-
+            xssfworkbook = new XSSFWorkbook();
+            xssfworkbook.GetProperties().ExtendedProperties.GetUnderlyingProperties().Company = company;
+            xssfworkbook.GetProperties().CoreProperties.Title = fileName;
         }
 
         ///<summary>
