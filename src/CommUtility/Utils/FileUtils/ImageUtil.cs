@@ -80,7 +80,7 @@ namespace CommUtility.Utils.FileUtils
             // percent is a fraction. For example, 0.5 of an 801-pixel width is 400.5, which
             // Convert.ToInt32 rounds to even, giving 400.
             newWidth = System.Convert.ToInt32(Source.Width * percent);
-            newHeight = System.Convert.ToInt32(Source.Width * percent);//此处根据原图宽度为标准进行比例缩放
+            newHeight = System.Convert.ToInt32(Source.Height * percent);
             return Source.GetThumbnailImage(newWidth, newHeight, callb, IntPtr.Zero);
         }
       
@@ -99,7 +99,7 @@ namespace CommUtility.Utils.FileUtils
             Image.GetThumbnailImageAbort callb = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // Rounds the same way as GetReducedImage(double).
             newWidth = System.Convert.ToInt32(Source.Width * percent);
-            newHeight = System.Convert.ToInt32(Source.Width * percent);//此处根据原图宽度为标准进行比例缩放
+            newHeight = System.Convert.ToInt32(Source.Height * percent);
             Image newImage = Source.GetThumbnailImage(newWidth, newHeight, callb, IntPtr.Zero);
             newImage.Save(targetFilePath, ImageFormat.Jpeg);
             newImage.Dispose();
@@ -116,10 +116,9 @@ namespace CommUtility.Utils.FileUtils
             var sourceWidth = Source.Width;
             var sourceHeight = Source.Height;
             var distWidth = width;//改变的宽度
-            // Landscape or square images get the given width with a floored proportional height,
-            // so 1000x500 at width 200 becomes 200x100. Portrait images get height 100 whatever
-            // width is passed, so 500x1000 becomes 50x100.
-            var distHeight = 100;
+            // The given size goes to the longer side and the other side follows with a floored
+            // proportion, so 1000x500 at 200 becomes 200x100 and 500x1000 becomes 100x200.
+            var distHeight = width;
             if (sourceWidth >= sourceHeight)
             {
                 distHeight = (int)Math.Floor(Convert.ToDouble(sourceHeight) * (Convert.ToDouble(distWidth) / Convert.ToDouble(sourceWidth)));
