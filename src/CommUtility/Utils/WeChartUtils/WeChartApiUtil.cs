@@ -27,6 +27,16 @@ namespace CommUtility.Utils.WeChartUtils
         }
 
         /// <summary>
+        /// 接口地址，默认 https://api.weixin.qq.com
+        /// </summary>
+        public string ApiUrl { get; set; } = "https://api.weixin.qq.com";
+
+        /// <summary>
+        /// 多媒体文件接口地址，默认 http://file.api.weixin.qq.com
+        /// </summary>
+        public string FileApiUrl { get; set; } = "http://file.api.weixin.qq.com";
+
+        /// <summary>
         /// 获取AccessToken
         /// </summary>
         /// <returns></returns>
@@ -45,7 +55,7 @@ namespace CommUtility.Utils.WeChartUtils
         {
             // If the reply has no access_token, the indexer returns null and ToString throws
             // NullReferenceException.
-            return JObject.Parse(HttpRequestUtil.RequestUrl(string.Format("https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid={0}&secret={1}", appid, secret)))["access_token"].ToString();
+            return JObject.Parse(HttpRequestUtil.RequestUrl(string.Format(ApiUrl + "/cgi-bin/token?grant_type=client_credential&appid={0}&secret={1}", appid, secret)))["access_token"].ToString();
         }
 
         /// <summary>
@@ -57,7 +67,7 @@ namespace CommUtility.Utils.WeChartUtils
         {
             // The menu query is used only as a probe. Only errcode 42001 counts as expired, so a
             // success or any other error code returns false.
-            JObject job = JObject.Parse(HttpRequestUtil.RequestUrl(string.Format("https://api.weixin.qq.com/cgi-bin/menu/get?access_token={0}", access_token)));
+            JObject job = JObject.Parse(HttpRequestUtil.RequestUrl(string.Format(ApiUrl + "/cgi-bin/menu/get?access_token={0}", access_token)));
             if (job["errcode"] != null && job["errcode"].ToString() == "42001")
             {
                 return true;
@@ -76,7 +86,7 @@ namespace CommUtility.Utils.WeChartUtils
         {
             // The returned media_id becomes the article's thumb_media_id. An error reply without
             // media_id throws.
-            return JObject.Parse(HttpRequestUtil.HttpUploadFile(string.Format("http://file.api.weixin.qq.com/cgi-bin/media/upload?access_token={0}&type={1}", access_token, type), path))["media_id"].ToString();
+            return JObject.Parse(HttpRequestUtil.HttpUploadFile(string.Format(FileApiUrl + "/cgi-bin/media/upload?access_token={0}&type={1}", access_token, type), path))["media_id"].ToString();
         }
 
         /// <summary>
@@ -89,7 +99,7 @@ namespace CommUtility.Utils.WeChartUtils
         {
             // Returns a hosted URL that replaces the local image reference inside the article
             // content.
-            return JObject.Parse(HttpRequestUtil.HttpUploadFile(string.Format("https://api.weixin.qq.com/cgi-bin/media/uploadimg?access_token={0}", access_token), path))["url"].ToString();
+            return JObject.Parse(HttpRequestUtil.HttpUploadFile(string.Format(ApiUrl + "/cgi-bin/media/uploadimg?access_token={0}", access_token), path))["url"].ToString();
         }
 
         /// <summary>
@@ -160,7 +170,7 @@ namespace CommUtility.Utils.WeChartUtils
         /// <returns></returns>
         public string UploadArticles(string access_token, string postData)
         {
-            string strResult = HttpRequestUtil.PostUrl(string.Format("https://api.weixin.qq.com/cgi-bin/media/uploadnews?access_token={0}", access_token), postData);
+            string strResult = HttpRequestUtil.PostUrl(string.Format(ApiUrl + "/cgi-bin/media/uploadnews?access_token={0}", access_token), postData);
             // The raw reply is logged before parsing, so an error reply is recorded even when the
             // media_id lookup throws.
             LogUtil.Info(typeof(WeChartApiUtil), "UploadArticlesResult:" + strResult);
@@ -195,7 +205,7 @@ namespace CommUtility.Utils.WeChartUtils
         private string GetOpenIDs(List<string> openIdList, string access_token, string next_openid)
         {
             // An empty or whitespace next_openid asks for the first page.
-            string url = HttpRequestUtil.RequestUrl(string.Format("https://api.weixin.qq.com/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid));
+            string url = HttpRequestUtil.RequestUrl(string.Format(ApiUrl + "/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid));
             JObject job = JObject.Parse(url);
             if (int.Parse(job["count"].ToString()) > 0)
             {
@@ -241,7 +251,7 @@ namespace CommUtility.Utils.WeChartUtils
         public string Send(string access_token, string postData)
         {
             // Returns the raw reply unparsed, so the caller must check it for an error code.
-            return HttpRequestUtil.PostUrl(string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?access_token={0}", access_token), postData);
+            return HttpRequestUtil.PostUrl(string.Format(ApiUrl + "/cgi-bin/message/mass/send?access_token={0}", access_token), postData);
         }
     }
 }
