@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Text;
 using CommUtility.Utils.FileUtils;
 using CommUtility.Utils.LogUtils;
+using CommUtility.Utils.WebUtils;
 using Xunit;
 
 namespace CommUtility.Tests
@@ -52,6 +53,14 @@ namespace CommUtility.Tests
                 "Fatal|UtilTests|f" + id, "Fatal|UtilTests|ex-f" + id,
                 "Info|UtilTests|i" + id, "Info|UtilTests|ex-i" + id,
             }, mine);
+        }
+
+        [Fact]
+        public void MatchHtmlFindsEachImageSourceOnce()
+        {
+            string html = "<p><img src=\"/img/a.png\"/><IMG SRC='/IMG/B.JPG'><img src='/img/a.png'/><img src=\"/img/c.png\"></p>";
+
+            Assert.Equal(new[] { "/img/a.png", "/img/b.jpg", "/img/c.png" }, WebUtil.MatchHtml(html));
         }
     }
 }
