@@ -289,7 +289,47 @@ namespace Utility.Utils.DbUtils.OleDb
         }
         public DataSet RunProcedure(string procedureName, Dictionary<string, DbArg> args)
         {
-            return null;
+            OleDbCommand cmd = null;
+            OleDbParameter param = null;
+
+            // Collects the argument values after the call, one column per key, in the order of the
+            // parameters.
+            DataTable dt = new DataTable();
+            DataSet ds = null;
+            cmd = new OleDbCommand("", conn);
+
+            cmd.CommandText = procedureName;
+            cmd.CommandType = CommandType.StoredProcedure;
+            foreach (string key in args.Keys)
+            {
+                dt.Columns.Add(key);
+                param = new OleDbParameter();
+                param.ParameterName = key;
+                param.OleDbType = (OleDbType)(args[key].ArgType);
+                if (args[key].ArgSize > -1)
+                {
+                    param.Size = args[key].ArgSize;
+                }
+                ParameterDirection dir = args[key].ArgDirection;
+                // Only input and input-output arguments send a value.
+                if (dir == ParameterDirection.Input || dir == ParameterDirection.InputOutput)
+                {
+                    param.Value = args[key].ArgValue;
+                }
+                param.Direction = args[key].ArgDirection;
+                cmd.Parameters.Add(param);
+            }
+            ds = new DataSet();
+            cmd.ExecuteNonQuery();
+            DataRow dr = dt.NewRow();
+            for (int i = 0; i < args.Count; i++)
+            {
+                dr[i] = cmd.Parameters[i].Value;
+            }
+            dt.Rows.Add(dr);
+            // The parameter table is the only table of the returned DataSet.
+            ds.Tables.Add(dt);
+            return ds;
         }
         /// <summary>
         /// Close the connection which connecting to the database

@@ -35,7 +35,18 @@ namespace Utility.Utils.DbUtils.Oracle
         /// <returns></returns>
         public Dictionary<string, int> GetColumnList(string tableName)
         {
-            return null;
+            // The value is the column's OracleDbType, the enum that ArgType is cast to. The select reads
+            // no rows; only its schema table is used.
+            Dictionary<string, int> columns = new Dictionary<string, int>();
+            OracleCommand cmd = new OracleCommand("SELECT * FROM " + tableName + " WHERE 1=0", conn);
+            using (DbDataReader reader = cmd.ExecuteReader())
+            {
+                foreach (DataRow row in reader.GetSchemaTable().Rows)
+                {
+                    columns.Add(row["ColumnName"].ToString(), Convert.ToInt32(row["ProviderType"]));
+                }
+            }
+            return columns;
         }
         /// <summary>
         /// Execute select command by paged
@@ -197,9 +208,9 @@ namespace Utility.Utils.DbUtils.Oracle
                 return i;
             }
             OracleTransaction tran = null;
-            // Empty or whitespace-only pieces between semicolons are skipped below, so a trailing
-            // semicolon is harmless.
-            string[] batchs = command.Split(";".ToCharArray());
+            // Every character of the separator is a split point. Empty or whitespace-only pieces
+            // are skipped below, so a trailing separator is harmless.
+            string[] batchs = command.Split(separator.ToCharArray());
             try
             {
                 tran = conn.BeginTransaction();
@@ -238,7 +249,7 @@ namespace Utility.Utils.DbUtils.Oracle
                 return i;
             }
 
-            string[] batchs = command.Split(";".ToCharArray());
+            string[] batchs = command.Split(separator.ToCharArray());
             // A transaction started here is returned through ref and not committed, so the caller
             // decides whether to commit or roll back.
             if (tran == null)

@@ -33,7 +33,18 @@ namespace Utility.Utils.DbUtils.Oracle9i
         /// <returns></returns>
         public Dictionary<string, int> GetColumnList(string tableName)
         {
-            return null;
+            // The value is the column's OracleType, the enum that ArgType is cast to. The select
+            // reads no rows; only its schema table is used.
+            Dictionary<string, int> columns = new Dictionary<string, int>();
+            OracleCommand cmd = new OracleCommand("SELECT * FROM " + tableName + " WHERE 1=0", conn);
+            using (DbDataReader reader = cmd.ExecuteReader())
+            {
+                foreach (DataRow row in reader.GetSchemaTable().Rows)
+                {
+                    columns.Add(row["ColumnName"].ToString(), Convert.ToInt32(row["ProviderType"]));
+                }
+            }
+            return columns;
         }
         /// <summary>
         /// Execute select command by paged
@@ -192,7 +203,7 @@ namespace Utility.Utils.DbUtils.Oracle9i
                 return i;
             }
             OracleTransaction tran = null;
-            string[] batchs = command.Split(";".ToCharArray());
+            string[] batchs = command.Split(separator.ToCharArray());
             try
             {
                 tran = conn.BeginTransaction();
@@ -231,7 +242,7 @@ namespace Utility.Utils.DbUtils.Oracle9i
                 return i;
             }
 
-            string[] batchs = command.Split(";".ToCharArray());
+            string[] batchs = command.Split(separator.ToCharArray());
             // A transaction begun here is returned through ref; committing or rolling back is left
             // to the caller.
             if (tran == null)
