@@ -75,29 +75,31 @@ namespace CommUtility.Tests
             excel.WriteCell(0, 1, 0, "Anna");
             excel.AddRow(0, 3, new List<string> { "Cy", "40" });
             excel.AddCell(0, 4, 1, "9");
+            excel.AddCell(0, 4, 0, "Dee");
 
             Assert.Equal("Anna", excel.ReadCell(0, 1, 0));
-            Assert.Equal(new[] { "Name", "Age", "Anna", "31", "Bo", "7", "Cy", "40", "", "9" },
+            Assert.Equal(new[] { "Name", "Age", "Anna", "31", "Bo", "7", "Cy", "40", "Dee", "9" },
                 Cells(excel.GetDataTable(0, true, 0)));
         }
 
         [Fact]
-        public void HeaderIsReadFromTheSheetsFirstRow()
+        public void HeaderIsReadFromTheSheetsFirstRowAndCellsKeepTheirColumns()
         {
             XSSFWorkbook book = new XSSFWorkbook();
             ISheet sheet = book.CreateSheet("Offset");
             IRow head = sheet.CreateRow(2);
-            head.CreateCell(0).SetCellValue("Name");
-            head.CreateCell(1).SetCellValue("Age");
+            head.CreateCell(1).SetCellValue("Name");
+            head.CreateCell(3).SetCellValue("Age");
             IRow row = sheet.CreateRow(3);
-            row.CreateCell(0).SetCellValue("Ann");
-            row.CreateCell(1).SetCellValue("31");
+            row.CreateCell(1).SetCellValue("Ann");
+            row.CreateCell(2).SetCellValue("x");
+            row.CreateCell(3).SetCellValue("31");
             MemoryStream ms = new MemoryStream();
             book.Write(ms);
             ExcelUtil07 excel = Load(ms.ToArray());
 
-            Assert.Equal(new[] { "Name", "Age", "Ann", "31" }, Cells(excel.GetDataTable(0, true, "Offset")));
-            Assert.Equal(new[] { "0", "1", "Name", "Age", "Ann", "31" }, Cells(excel.GetDataTable(0, false, 0)));
+            Assert.Equal(new[] { "Name", "Column1", "Age", "Ann", "x", "31" }, Cells(excel.GetDataTable(0, true, "Offset")));
+            Assert.Equal(new[] { "0", "1", "2", "Name", "", "Age", "Ann", "x", "31" }, Cells(excel.GetDataTable(0, false, 0)));
             Assert.Null(excel.GetDataTable(0, true, "Missing"));
             Assert.False(new ExcelUtil07().FromStream(new MemoryStream(new byte[] { 1, 2, 3, 4 })));
         }

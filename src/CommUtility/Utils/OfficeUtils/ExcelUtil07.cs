@@ -138,8 +138,9 @@ namespace CommUtility.Utils.OfficeUtils
 
         public void AddCell(int sheetIdx,int rowNum,int columnNum,string value)
         {
-            // This also creates a fresh row, so other cells already in that row are dropped.
-            var r=(xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet).CreateRow(rowNum);
+            // An existing row is kept with its other cells; a missing one is created.
+            var sheet=xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet;
+            var r=sheet.GetRow(rowNum) ?? sheet.CreateRow(rowNum);
             r.CreateCell(columnNum).SetCellValue(value);
         }
 
@@ -162,11 +163,13 @@ namespace CommUtility.Utils.OfficeUtils
             if (needHead)
             {
                 //获取第一行作为列名 
-                for (int j = headerRow.FirstCellNum; j <= cellCount; j++)
+                for (int j = headerRow.FirstCellNum; j < cellCount; j++)
                 {
                     if (headerRow.GetCell(j) == null)
                     {
-                        cellCount--;
+                        // A missing header cell gets a default name, as a blank one does, so each
+                        // column stays in line with its cells.
+                        table.Columns.Add(new DataColumn());
                         continue;
                     }
                     DataColumn column = new DataColumn(headerRow.GetCell(j).StringCellValue);
@@ -176,13 +179,8 @@ namespace CommUtility.Utils.OfficeUtils
             else
             {
                 //表头由系统自己命名"0","1","2"...
-                for (int j = headerRow.FirstCellNum; j <= cellCount; j++)
+                for (int j = headerRow.FirstCellNum; j < cellCount; j++)
                 {
-                    if (headerRow.GetCell(j) == null)
-                    {
-                        cellCount--;
-                        continue;
-                    }
                     // Names count from FirstCellNum. With FirstCellNum 2, the columns are named
                     // "0", "1" and so on.
                     DataColumn column = new DataColumn((j - headerRow.FirstCellNum).ToString());
@@ -199,13 +197,15 @@ namespace CommUtility.Utils.OfficeUtils
                 DataRow dataRow = table.NewRow();
                 if (row != null)
                 {
-                    for (int j = row.FirstCellNum; j <= cellCount; j++)
+                    // Cell j goes to column j - FirstCellNum of the header row; cells outside the
+                    // header's columns are left out.
+                    for (int j = Math.Max(row.FirstCellNum, headerRow.FirstCellNum); j < cellCount; j++)
                     {
                         if (row.GetCell(j) != null)
                         {
                             // Values are stored as the cell's ToString text. Empty cells stay
                             // DBNull.
-                            dataRow[j] = row.GetCell(j).ToString();
+                            dataRow[j - headerRow.FirstCellNum] = row.GetCell(j).ToString();
                         }
                     }
                     table.Rows.Add(dataRow);
@@ -314,13 +314,14 @@ namespace CommUtility.Utils.OfficeUtils
             try
             {
                 // FileMode.Create overwrites an existing file. Any failure returns false with no
-                // detail.
+                // detail, and closes the file if it was opened.
                 fs = new FileStream(path, FileMode.Create);
                 xssfworkbook.Write(fs);
                 fs.Close();
             }
             catch
             {
+                if (fs != null) { fs.Close(); }
                 return false;
             }
             return true;
