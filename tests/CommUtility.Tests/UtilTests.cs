@@ -58,9 +58,9 @@ namespace CommUtility.Tests
         [Fact]
         public void MatchHtmlFindsEachImageSourceOnce()
         {
-            string html = "<p><img src=\"/img/a.png\"/><IMG SRC='/IMG/B.JPG'><img src='/img/a.png'/><img src=\"/img/c.png\"></p>";
+            string html = "<p><img src=\"/img/a.png\"/><IMG SRC='/IMG/B.JPG'><img src='/img/a.png'/><img src='/img/d.gif' alt='x.png'><img src=\"/img/c.png\"></p>";
 
-            Assert.Equal(new[] { "/img/a.png", "/img/b.jpg", "/img/c.png" }, WebUtil.MatchHtml(html));
+            Assert.Equal(new[] { "/img/a.png", "/IMG/B.JPG", "/img/c.png" }, WebUtil.MatchHtml(html));
         }
     }
 }

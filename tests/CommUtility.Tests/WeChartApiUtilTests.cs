@@ -15,7 +15,6 @@ namespace CommUtility.Tests
     {
         private static readonly string[] Followers = { "of1", "of2", "of3", "of4", "of5" };
         private readonly WeChatServer server = new WeChatServer(FreePort.Next(), "appid1", "secret1", 2, Followers);
-        // Lower-case, since GenerateArticlesJson lower-cases the content that names the images.
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
         public WeChartApiUtilTests()
@@ -46,11 +45,11 @@ namespace CommUtility.Tests
             RecordingLog log = RecordingLog.Instance;
             WeChartApiUtil api = Client("secret1");
             string token = api.GetToken();
-            string a = WriteFile("a.png"), b = WriteFile("b.jpg"), missing = Path.Combine(dir, "missing.png");
+            string a = WriteFile("Pic.png"), b = WriteFile("b.jpg"), missing = Path.Combine(dir, "missing.png");
             var articles = new List<ArticleModel>
             {
-                new ArticleModel { Title = "one", MediaType = "thumb", MediaPath = WriteFile("cover1.png"), ShowCoverPic = true,
-                    Content = "<p><img src=\"" + a + "\"/><IMG SRC='" + b + "'/><img src=\"" + a + "\"/></p>" },
+                new ArticleModel { Title = "one \"1\" \\", MediaType = "thumb", MediaPath = WriteFile("cover1.png"), ShowCoverPic = true,
+                    Content = "<p><img src=\"" + a + "\"/>\n\t\\<IMG SRC='" + b + "'/><img src=\"" + a + "\"/></p>" },
                 new ArticleModel { Title = "two", MediaType = "thumb", MediaPath = WriteFile("cover2.png"), Content = "<p>text</p>" },
                 new ArticleModel { Title = "three", MediaType = "thumb", MediaPath = missing, Content = "<p>gone</p>" },
             };
@@ -58,8 +57,10 @@ namespace CommUtility.Tests
             string json = api.GenerateArticlesJson(token, articles);
 
             JArray written = (JArray)JObject.Parse(json)["articles"];
-            Assert.Equal(new[] { "one", "two" }, written.Select(x => (string)x["title"]));
+            Assert.Equal(new[] { "one \"1\" \\", "two" }, written.Select(x => (string)x["title"]));
             string content = (string)written[0]["content"];
+            Assert.StartsWith("<p><img src='" + server.BaseUrl + "/mmbiz/", content);
+            Assert.Contains("/Pic.png'/>\n\t\\<IMG SRC='", content);
             Assert.DoesNotContain(dir, content);
             List<string> urls = WebUtil.MatchHtml(content);
             Assert.Equal(2, urls.Count);

@@ -52,9 +52,10 @@ namespace CommUtility.Utils.HttpUtils
 
         private static void WriteBody(HttpWebRequest request, byte[] data)
         {
-            Stream reqSm = request.GetRequestStream();//获取请求流
-            reqSm.Write(data, 0, data.Length);//把数据写入请求流
-            reqSm.Close();
+            using (Stream reqSm = request.GetRequestStream())//获取请求流
+            {
+                reqSm.Write(data, 0, data.Length);//把数据写入请求流
+            }
         }
 
         private static string ReadResponse(HttpWebRequest request)

@@ -2,6 +2,7 @@ using CommUtility.Utils.HttpUtils;
 using CommUtility.Utils.LogUtils;
 using CommUtility.Utils.WeChartUtils.Model;
 using CommUtility.Utils.WebUtils;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -129,24 +130,25 @@ namespace CommUtility.Utils.WeChartUtils
                 if (isLink) { postData.Append(","); }
                 postData.Append("{");
                 postData.Append("\"thumb_media_id\":\"" + mediaId + "\",");
-                postData.Append("\"author\":\"" + model.Author + "\",");
-                postData.Append("\"title\":\"" + model.Title + "\",");
-                postData.Append("\"content_source_url\":\"" + model.TextUrl + "\",");
-                // Quotes are turned into single quotes and the text is lower-cased before
-                // matching. MatchHtml does the same, so every src it returns is an exact substring
-                // here and Replace finds it. The published content is lower-cased too.
-                string content = model.Content.Replace("\"", "'").ToLower();
+                // The article's own texts are written as JSON strings, escaped.
+                postData.Append("\"author\":" + JsonConvert.ToString(model.Author) + ",");
+                postData.Append("\"title\":" + JsonConvert.ToString(model.Title) + ",");
+                postData.Append("\"content_source_url\":" + JsonConvert.ToString(model.TextUrl) + ",");
+                // Quotes are turned into single quotes before matching. MatchHtml does the same and
+                // keeps the case, so every src it returns, in its quotes, is an exact substring
+                // here and Replace finds it.
+                string content = model.Content.Replace("\"", "'");
                 List<string> imgList = WebUtil.MatchHtml(content);
                 string url = "";
                 // Each distinct src is uploaded once, because MatchHtml drops duplicates, and
-                // every occurrence is replaced.
+                // every quoted occurrence is replaced, so a src inside a longer one is left alone.
                 foreach (string img in imgList)
                 {
                     url = UploadMedia(access_token, img);//上传图文消息内的图片获取URL
-                    content = content.Replace(img, url);
+                    content = content.Replace("'" + img + "'", "'" + url + "'");
                 }
-                postData.Append("\"content\":\"" + content + "\",");
-                postData.Append("\"digest\":\"" + model.Digest + "\",");
+                postData.Append("\"content\":" + JsonConvert.ToString(content) + ",");
+                postData.Append("\"digest\":" + JsonConvert.ToString(model.Digest) + ",");
                 // show_cover_pic is sent as the string "1" or "0", not as a number.
                 if (model.ShowCoverPic)
                 {

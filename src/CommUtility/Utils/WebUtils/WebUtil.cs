@@ -21,9 +21,10 @@ namespace CommUtility.Utils.WebUtils
 
             Encoding encoding = Encoding.UTF8;
             byte[] dhData = encoding.GetBytes(data);
-            Stream reqSm = request.GetRequestStream();//获取请求流
-            reqSm.Write(dhData, 0, dhData.Length);//把参数数据写入请求流
-            reqSm.Close();
+            using (Stream reqSm = request.GetRequestStream())//获取请求流
+            {
+                reqSm.Write(dhData, 0, dhData.Length);//把参数数据写入请求流
+            }
 
             string postResult = null;
             using (HttpWebResponse wr = request.GetResponse() as HttpWebResponse)
@@ -42,16 +43,14 @@ namespace CommUtility.Utils.WebUtils
         /// <returns>src所指资源的URL List</returns>
         public static List<string> MatchHtml(string html)
         {
-            // Normalises quotes and case itself, so callers get the same src text whether or not
-            // they did this first.
+            // Normalises quotes itself and matches without regard to case, so callers get the
+            // same src text, in its own case, whether or not they turned quotes first.
             html = html.Replace("\"", "'");
             List<string> imgList = new List<string>();
-            html = html.ToLower();
-            Regex reg = new Regex("src='[^\"].*?[(.png)(.jpg)]'");
+            Regex reg = new Regex("src='([^']+\\.(png|jpg))'", RegexOptions.IgnoreCase);
             foreach (Match m in reg.Matches(html))
             {
-                string src = m.Value;
-                src = src.Replace("src=", "").Replace("'", "");
+                string src = m.Groups[1].Value;
                 // Duplicate sources are kept once, in first-seen order.
                 if (!imgList.Contains(src))
                 {
