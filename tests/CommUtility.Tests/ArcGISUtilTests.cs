@@ -35,13 +35,13 @@ namespace CommUtility.Tests
         [Fact]
         public void AddedFeaturesAreQueriedBack()
         {
-            Assert.Equal(3, util.AddFeature(service, "0", new JArray(Feature("Oslo", 7), Feature("Lima", 9), Feature("Rome", 7))));
+            Assert.Equal(3, util.AddFeature(service, "0", new JArray(Feature("Oslo", 7), Feature("Lima", 9), Feature("Rome & Co+", 7))));
 
-            JObject result = util.QueryFeatures(service, "0", Uri.EscapeDataString("PEOPLE = 7 AND NAME = 'Rome'"));
+            JObject result = util.QueryFeatures(service, "0", Uri.EscapeDataString("PEOPLE = 7 AND NAME = 'Rome & Co+'"));
 
             JArray features = (JArray)result["features"];
             Assert.Single(features);
-            Assert.Equal("Rome", (string)features[0]["attributes"]["NAME"]);
+            Assert.Equal("Rome & Co+", (string)features[0]["attributes"]["NAME"]);
             Assert.Equal(7, (int)features[0]["geometry"]["x"]);
             Assert.Equal(3, ((JArray)util.QueryFeatures(service, "0", "1%3D1")["features"]).Count);
         }

@@ -22,7 +22,8 @@ namespace CommUtility.Utils.GISUtils
         {
             string postUrl = featureServer + "/" + layerId + "/addFeatures";
             string postData = "f=pjson";
-            postData += ("&features=" + fs.ToString());
+            // The features' JSON is URL-encoded, so text such as & or + in it reaches the server.
+            postData += ("&features=" + System.Net.WebUtility.UrlEncode(fs.ToString()));
             // Asks the server to add all features or none.
             postData += "&rollbackOnFailure=true";
             
