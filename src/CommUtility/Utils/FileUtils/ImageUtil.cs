@@ -137,6 +137,7 @@ namespace CommUtility.Utils.FileUtils
             // The source rectangle covers the whole image, so the full picture is scaled, not
             // cropped.
             g.DrawImage(Source, new Rectangle(0, 0, distWidth, distHeight), new Rectangle(0, 0, sourceWidth, sourceHeight), GraphicsUnit.Pixel);
+            g.Dispose();
 
             return bit;
         }

@@ -230,7 +230,7 @@ namespace Utility.Utils.DbUtils.OleDb
             {
                 // Any failure rolls back the whole batch and rethrows the exception.
                 i = 0;
-                tran.Rollback();
+                if (tran != null) { tran.Rollback(); }
                 throw;
             }
             return i;

@@ -232,7 +232,7 @@ namespace Utility.Utils.DbUtils.Oracle
                 // On any failure, every statement in the batch is rolled back and the exception is
                 // rethrown, so no partial count is returned.
                 i = 0;
-                tran.Rollback();
+                if (tran != null) { tran.Rollback(); }
                 throw;
             }
             return i;

@@ -225,7 +225,7 @@ namespace Utility.Utils.DbUtils.Oracle9i
             {
                 // Any failure rolls back the whole batch and rethrows the exception.
                 i = 0;
-                tran.Rollback();
+                if (tran != null) { tran.Rollback(); }
                 throw;
             }
             return i;
