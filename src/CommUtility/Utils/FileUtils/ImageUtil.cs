@@ -41,10 +41,10 @@ namespace CommUtility.Utils.FileUtils
         public Image GetReducedImage(int width, int height)
         {
             //创建GetThumbnailImageAbort的委托
-            Image.GetThumbnailImageAbort callb = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+            Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // Width and height are used exactly as given, with no aspect-ratio correction. The
             // caller disposes the result.
-            Image newImage = Source.GetThumbnailImage(width, height, callb, IntPtr.Zero);
+            Image newImage = Source.GetThumbnailImage(width, height, callback, IntPtr.Zero);
             return newImage;
         }
 
@@ -59,10 +59,10 @@ namespace CommUtility.Utils.FileUtils
             //targetFilePath为此文件指定新的保存路径
             targetFilePath = targetFilePath.Substring(0, targetFilePath.LastIndexOf(".")) + ".jpg";
             //创建GetThumbnailImageAbort的委托
-            Image.GetThumbnailImageAbort callb = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+            Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // targetFilePath was rewritten above to end in .jpg. A path with no "." makes
             // Substring throw.
-            Image newImage = Source.GetThumbnailImage(width, height, callb, IntPtr.Zero);
+            Image newImage = Source.GetThumbnailImage(width, height, callback, IntPtr.Zero);
             newImage.Save(targetFilePath, ImageFormat.Jpeg);
             newImage.Dispose();
         }
@@ -76,12 +76,12 @@ namespace CommUtility.Utils.FileUtils
         {
             int newWidth = 0;
             int newHeight = 0;
-            Image.GetThumbnailImageAbort callb = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+            Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // percent is a fraction. For example, 0.5 of an 801-pixel width is 400.5, which
             // Convert.ToInt32 rounds to even, giving 400.
             newWidth = System.Convert.ToInt32(Source.Width * percent);
             newHeight = System.Convert.ToInt32(Source.Height * percent);
-            return Source.GetThumbnailImage(newWidth, newHeight, callb, IntPtr.Zero);
+            return Source.GetThumbnailImage(newWidth, newHeight, callback, IntPtr.Zero);
         }
       
         /// <summary>
@@ -96,11 +96,11 @@ namespace CommUtility.Utils.FileUtils
             //newWidth为新图片宽度，newHeight为新图片高度
             int newWidth = 0;
             int newHeight = 0;
-            Image.GetThumbnailImageAbort callb = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+            Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // Rounds the same way as GetReducedImage(double).
             newWidth = System.Convert.ToInt32(Source.Width * percent);
             newHeight = System.Convert.ToInt32(Source.Height * percent);
-            Image newImage = Source.GetThumbnailImage(newWidth, newHeight, callb, IntPtr.Zero);
+            Image newImage = Source.GetThumbnailImage(newWidth, newHeight, callback, IntPtr.Zero);
             newImage.Save(targetFilePath, ImageFormat.Jpeg);
             newImage.Dispose();
         }
@@ -115,28 +115,28 @@ namespace CommUtility.Utils.FileUtils
             //定义新图片的大小
             var sourceWidth = Source.Width;
             var sourceHeight = Source.Height;
-            var distWidth = width;//改变的宽度
+            var destWidth = width;//改变的宽度
             // The given size goes to the longer side and the other side follows with a floored
             // proportion, so 1000x500 at 200 becomes 200x100 and 500x1000 becomes 100x200.
-            var distHeight = width;
+            var destHeight = width;
             if (sourceWidth >= sourceHeight)
             {
-                distHeight = (int)Math.Floor(Convert.ToDouble(sourceHeight) * (Convert.ToDouble(distWidth) / Convert.ToDouble(sourceWidth)));
+                destHeight = (int)Math.Floor(Convert.ToDouble(sourceHeight) * (Convert.ToDouble(destWidth) / Convert.ToDouble(sourceWidth)));
             }
             else
             {
-                distWidth = (int)Math.Floor(Convert.ToDouble(sourceWidth) * (Convert.ToDouble(distHeight) / Convert.ToDouble(sourceHeight)));
+                destWidth = (int)Math.Floor(Convert.ToDouble(sourceWidth) * (Convert.ToDouble(destHeight) / Convert.ToDouble(sourceHeight)));
             }
             // The default pixel format keeps alpha, so the Transparent clear shows through. The
             // caller disposes the Bitmap.
-            var bit = new Bitmap(distWidth, distHeight);
+            var bit = new Bitmap(destWidth, destHeight);
             var g = Graphics.FromImage(bit);
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.Clear(Color.Transparent);
             // The source rectangle covers the whole image, so the full picture is scaled, not
             // cropped.
-            g.DrawImage(Source, new Rectangle(0, 0, distWidth, distHeight), new Rectangle(0, 0, sourceWidth, sourceHeight), GraphicsUnit.Pixel);
+            g.DrawImage(Source, new Rectangle(0, 0, destWidth, destHeight), new Rectangle(0, 0, sourceWidth, sourceHeight), GraphicsUnit.Pixel);
             g.Dispose();
 
             return bit;

@@ -27,9 +27,9 @@ namespace CommUtility.Utils.GISUtils
             // Asks the server to add all features or none.
             postData += "&rollbackOnFailure=true";
             
-            JObject posResult = JObject.Parse(WebUtil.PostData(postUrl, postData));
+            JObject postResult = JObject.Parse(WebUtil.PostData(postUrl, postData));
             // If the reply has no addResults array, the foreach below throws.
-            JArray objArray = posResult["addResults"] as JArray;
+            JArray objArray = postResult["addResults"] as JArray;
 
             int count = 0;
             // Counts only results whose success value reads "true"; the failed entries are not

@@ -115,7 +115,7 @@ namespace CommUtility.Utils.WeChartUtils
             // missing, the result is {"articles":[]}.
             StringBuilder postData = new StringBuilder();
             // Becomes true after the first article is written, so commas go only between entries.
-            Boolean isLink = false;
+            Boolean needsComma = false;
             postData.Append("{\"articles\":[");
             foreach (ArticleModel model in articles)
             {
@@ -127,7 +127,7 @@ namespace CommUtility.Utils.WeChartUtils
                 // The cover is uploaded before anything is appended, and any upload exception ends
                 // the whole method.
                 string mediaId = UploadMedia(access_token, model.MediaType, model.MediaPath);//上传图文消息素材
-                if (isLink) { postData.Append(","); }
+                if (needsComma) { postData.Append(","); }
                 postData.Append("{");
                 postData.Append("\"thumb_media_id\":\"" + mediaId + "\",");
                 // The article's own texts are written as JSON strings, escaped.
@@ -158,7 +158,7 @@ namespace CommUtility.Utils.WeChartUtils
                 {
                     postData.Append("\"show_cover_pic\":\"0\"}");
                 }
-                isLink = true;
+                needsComma = true;
             }
             postData.Append("]}");
             return postData.ToString();
@@ -207,17 +207,17 @@ namespace CommUtility.Utils.WeChartUtils
         private string GetOpenIDs(List<string> openIdList, string access_token, string next_openid)
         {
             // An empty or whitespace next_openid asks for the first page.
-            string url = HttpRequestUtil.RequestUrl(string.Format(ApiUrl + "/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid));
-            JObject job = JObject.Parse(url);
+            string result = HttpRequestUtil.RequestUrl(string.Format(ApiUrl + "/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid));
+            JObject job = JObject.Parse(result);
             if (int.Parse(job["count"].ToString()) > 0)
             {
                 string openid = "\"openid\":[";
                 // The ids are cut from the raw reply text between "openid":[ and the next ], then
                 // quotes are removed and the text is split on commas. For example,
                 // "openid":["a","b"] yields a and b.
-                int start = url.IndexOf(openid) + openid.Length;
-                int end = url.IndexOf("]", start);
-                string s_openid = url.Substring(start, end - start).Replace("\"", "");
+                int start = result.IndexOf(openid) + openid.Length;
+                int end = result.IndexOf("]", start);
+                string s_openid = result.Substring(start, end - start).Replace("\"", "");
                 openIdList.AddRange(s_openid.Split(',').ToList<string>());
                 // Returning a non-empty value makes the caller fetch the next page.
                 return job["next_openid"].ToString();

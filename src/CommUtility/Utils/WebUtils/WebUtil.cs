@@ -20,10 +20,10 @@ namespace CommUtility.Utils.WebUtils
             request.ContentType = "application/x-www-form-urlencoded";
 
             Encoding encoding = Encoding.UTF8;
-            byte[] dhData = encoding.GetBytes(data);
+            byte[] bytes = encoding.GetBytes(data);
             using (Stream reqSm = request.GetRequestStream())//获取请求流
             {
-                reqSm.Write(dhData, 0, dhData.Length);//把参数数据写入请求流
+                reqSm.Write(bytes, 0, bytes.Length);//把参数数据写入请求流
             }
 
             string postResult = null;
