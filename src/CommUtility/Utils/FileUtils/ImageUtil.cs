@@ -44,8 +44,7 @@ namespace CommUtility.Utils.FileUtils
             Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // Width and height are used exactly as given, with no aspect-ratio correction. The
             // caller disposes the result.
-            Image newImage = Source.GetThumbnailImage(width, height, callback, IntPtr.Zero);
-            return newImage;
+            return Source.GetThumbnailImage(width, height, callback, IntPtr.Zero);
         }
 
         /// <summary>
@@ -79,8 +78,8 @@ namespace CommUtility.Utils.FileUtils
             Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // percent is a fraction. For example, 0.5 of an 801-pixel width is 400.5, which
             // Convert.ToInt32 rounds to even, giving 400.
-            newWidth = System.Convert.ToInt32(Source.Width * percent);
-            newHeight = System.Convert.ToInt32(Source.Height * percent);
+            newWidth = Convert.ToInt32(Source.Width * percent);
+            newHeight = Convert.ToInt32(Source.Height * percent);
             return Source.GetThumbnailImage(newWidth, newHeight, callback, IntPtr.Zero);
         }
       
@@ -98,8 +97,8 @@ namespace CommUtility.Utils.FileUtils
             int newHeight = 0;
             Image.GetThumbnailImageAbort callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
             // Rounds the same way as GetReducedImage(double).
-            newWidth = System.Convert.ToInt32(Source.Width * percent);
-            newHeight = System.Convert.ToInt32(Source.Height * percent);
+            newWidth = Convert.ToInt32(Source.Width * percent);
+            newHeight = Convert.ToInt32(Source.Height * percent);
             Image newImage = Source.GetThumbnailImage(newWidth, newHeight, callback, IntPtr.Zero);
             newImage.Save(targetFilePath, ImageFormat.Jpeg);
             newImage.Dispose();

@@ -36,7 +36,7 @@ namespace CommUtility.Utils.GISUtils
             // reported.
             foreach (var o in objArray)
             {
-                if (((JObject)o)["success"].ToString().Trim().ToLower() == "true")
+                if (o["success"].ToString().Trim().ToLower() == "true")
                 {
                     count++;
                 }

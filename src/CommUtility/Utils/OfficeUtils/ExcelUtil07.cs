@@ -97,10 +97,9 @@ namespace CommUtility.Utils.OfficeUtils
         ///<returns></returns>
         public string ReadCell(int sheetIdx, int rowNum, int columnNum)
         {
-            XSSFSheet xssfsheet = xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet;
+            ISheet sheet = xssfworkbook.GetSheetAt(sheetIdx);
             // A missing row or cell throws NullReferenceException. Nothing is created on read.
-            string s = (xssfsheet.GetRow(rowNum) as XSSFRow).GetCell(columnNum).ToString();
-            return s;
+            return sheet.GetRow(rowNum).GetCell(columnNum).ToString();
         }
 
         ///<summary>
@@ -113,7 +112,7 @@ namespace CommUtility.Utils.OfficeUtils
         public void WriteCell(int sheetIdx, int rowNum, int columnNum,string value )
         {
             // Only overwrites a cell that already exists. A missing row or cell throws.
-            var c=((xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet).GetRow(rowNum) as XSSFRow).GetCell(columnNum);
+            var c=xssfworkbook.GetSheetAt(sheetIdx).GetRow(rowNum).GetCell(columnNum);
             c.SetCellValue(value);
         }
 
@@ -128,7 +127,7 @@ namespace CommUtility.Utils.OfficeUtils
             IRow row = null;
             // CreateRow replaces any row already at rowNum, so its old cells are lost. Values
             // start at column 0.
-            row=(xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet).CreateRow(rowNum); 
+            row=xssfworkbook.GetSheetAt(sheetIdx).CreateRow(rowNum); 
             for (int i = 0; i < values.Count; i++)
             {
                 row.CreateCell(i).SetCellValue(values[i]);
@@ -139,7 +138,7 @@ namespace CommUtility.Utils.OfficeUtils
         public void AddCell(int sheetIdx,int rowNum,int columnNum,string value)
         {
             // An existing row is kept with its other cells; a missing one is created.
-            var sheet=xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet;
+            var sheet=xssfworkbook.GetSheetAt(sheetIdx);
             var r=sheet.GetRow(rowNum) ?? sheet.CreateRow(rowNum);
             r.CreateCell(columnNum).SetCellValue(value);
         }
@@ -150,10 +149,10 @@ namespace CommUtility.Utils.OfficeUtils
         ///<returns></returns>
         public System.Data.DataTable GetDataTable(int firstRowIdx, bool needHead, int sheetIdx)
         {
-            XSSFSheet sheet = xssfworkbook.GetSheetAt(sheetIdx) as XSSFSheet;
+            ISheet sheet = xssfworkbook.GetSheetAt(sheetIdx);
             System.Data.DataTable table = new System.Data.DataTable();
             //先确定表头列
-            XSSFRow headerRow = sheet.GetRow(sheet.FirstRowNum + firstRowIdx) as XSSFRow;
+            IRow headerRow = sheet.GetRow(sheet.FirstRowNum + firstRowIdx);
             // The header row is taken from row firstRowIdx counted from the sheet's first row, and
             // it fixes the column count. If that row is missing, this line throws.
             int cellCount = headerRow.LastCellNum;
@@ -191,7 +190,7 @@ namespace CommUtility.Utils.OfficeUtils
             //标题行+firstRowIdx偏移开始，计算是否需要包含标题行需要移动一行
             for (int i = sheet.FirstRowNum + firstRowIdx + (needHead ? 1 : 0); i <= sheet.LastRowNum; i++)
             {
-                XSSFRow row = sheet.GetRow(i) as XSSFRow;
+                IRow row = sheet.GetRow(i);
                 // Missing rows are skipped rather than added as blank rows.
                 if (row == null) { continue; }
                 DataRow dataRow = table.NewRow();
@@ -265,8 +264,8 @@ namespace CommUtility.Utils.OfficeUtils
             }
 
             //转化时间列格式 
-            XSSFCellStyle cellStyle = (XSSFCellStyle)xssfworkbook.CreateCellStyle();                                       //定义datatime格式数据格式                    
-            XSSFDataFormat format = (XSSFDataFormat)xssfworkbook.CreateDataFormat();
+            ICellStyle cellStyle = xssfworkbook.CreateCellStyle();                                       //定义datatime格式数据格式                    
+            IDataFormat format = xssfworkbook.CreateDataFormat();
             cellStyle.DataFormat = format.GetFormat("yyyy-mm-dd");
 
             //为第一行设置样式 
@@ -285,7 +284,7 @@ namespace CommUtility.Utils.OfficeUtils
             {
                 ICell cell = row.CreateCell(j);
                 cell.CellStyle = tableStyle;
-                cell.SetCellValue(dt.Columns[j].ColumnName.ToString());
+                cell.SetCellValue(dt.Columns[j].ColumnName);
 
             }
             for (int i = 0; i < dt.Rows.Count; i++)

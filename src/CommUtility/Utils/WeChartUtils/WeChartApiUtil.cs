@@ -218,7 +218,7 @@ namespace CommUtility.Utils.WeChartUtils
                 int start = result.IndexOf(openid) + openid.Length;
                 int end = result.IndexOf("]", start);
                 string s_openid = result.Substring(start, end - start).Replace("\"", "");
-                openIdList.AddRange(s_openid.Split(',').ToList<string>());
+                openIdList.AddRange(s_openid.Split(','));
                 // Returning a non-empty value makes the caller fetch the next page.
                 return job["next_openid"].ToString();
             }

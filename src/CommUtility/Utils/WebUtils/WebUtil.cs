@@ -19,8 +19,7 @@ namespace CommUtility.Utils.WebUtils
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
 
-            Encoding encoding = Encoding.UTF8;
-            byte[] bytes = encoding.GetBytes(data);
+            byte[] bytes = Encoding.UTF8.GetBytes(data);
             using (Stream reqSm = request.GetRequestStream())//获取请求流
             {
                 reqSm.Write(bytes, 0, bytes.Length);//把参数数据写入请求流

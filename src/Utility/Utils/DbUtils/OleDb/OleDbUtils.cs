@@ -271,7 +271,6 @@ namespace Utility.Utils.DbUtils.OleDb
         {
             OleDbCommand cmd = null;
             OleDbParameter param = null;
-            string[] batchs = command.Split(";".ToCharArray());
             cmd = new OleDbCommand(command, conn);
             foreach (string key in args.Keys)
             {

@@ -266,7 +266,6 @@ namespace Utility.Utils.DbUtils.Oracle9i
         {
             OracleCommand cmd = null;
             OracleParameter param = null;
-            string[] batchs = command.Split(";".ToCharArray());
             cmd = new OracleCommand(command, conn);
             foreach (string key in args.Keys)
             {
