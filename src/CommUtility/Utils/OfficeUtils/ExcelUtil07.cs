@@ -271,7 +271,7 @@ namespace CommUtility.Utils.OfficeUtils
             //为第一行设置样式 
             font = xssfworkbook.CreateFont();
             font.FontName = "宋体";
-            font.Color = 8;
+            font.Color = IndexedColors.Black.Index;
             font.Boldweight = (Int16)FontBoldWeight.Bold;
             ICellStyle tableStyle = xssfworkbook.CreateCellStyle();
             tableStyle.SetFont(font);
