@@ -2,7 +2,7 @@ namespace CommUtility.Utils.WeChartUtils.Model
 {
     /// <summary>
     /// Input for GenerateArticlesJson. MediaPath must name an existing file or the article is
-    /// skipped, and Content must be non-null. Text fields go into the JSON exactly as given.
+    /// skipped, and Content must be non-null. Text fields go into the JSON as escaped strings.
     /// </summary>
     public class ArticleModel
     {
