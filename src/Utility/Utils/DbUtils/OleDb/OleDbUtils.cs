@@ -204,8 +204,7 @@ namespace Utility.Utils.DbUtils.OleDb
             if (separator.Trim() == "")
             {
                 cmd = new OleDbCommand(command, conn);
-                i = cmd.ExecuteNonQuery();
-                return i;
+                return cmd.ExecuteNonQuery();
             }
             OleDbTransaction tran = null;
             // Every character of the separator acts as its own split point. Blank pieces are
@@ -243,8 +242,7 @@ namespace Utility.Utils.DbUtils.OleDb
             {
                 cmd = new OleDbCommand(command, conn);
                 cmd.Transaction = tran as OleDbTransaction;
-                i = cmd.ExecuteNonQuery();
-                return i;
+                return cmd.ExecuteNonQuery();
             }
 
             string[] batchs = command.Split(separator.ToCharArray());

@@ -204,8 +204,7 @@ namespace Utility.Utils.DbUtils.Oracle
             if (separator.Trim() == "")
             {
                 cmd = new OracleCommand(command, conn);
-                i = cmd.ExecuteNonQuery();
-                return i;
+                return cmd.ExecuteNonQuery();
             }
             OracleTransaction tran = null;
             // Every character of the separator is a split point. Empty or whitespace-only pieces
@@ -245,8 +244,7 @@ namespace Utility.Utils.DbUtils.Oracle
             {
                 cmd = new OracleCommand(command, conn);
                 cmd.Transaction = tran as OracleTransaction;
-                i = cmd.ExecuteNonQuery();
-                return i;
+                return cmd.ExecuteNonQuery();
             }
 
             string[] batchs = command.Split(separator.ToCharArray());

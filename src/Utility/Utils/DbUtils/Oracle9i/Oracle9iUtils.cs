@@ -199,8 +199,7 @@ namespace Utility.Utils.DbUtils.Oracle9i
             if (separator.Trim() == "")
             {
                 cmd = new OracleCommand(command, conn);
-                i = cmd.ExecuteNonQuery();
-                return i;
+                return cmd.ExecuteNonQuery();
             }
             OracleTransaction tran = null;
             string[] batchs = command.Split(separator.ToCharArray());
@@ -238,8 +237,7 @@ namespace Utility.Utils.DbUtils.Oracle9i
             {
                 cmd = new OracleCommand(command, conn);
                 cmd.Transaction = tran as OracleTransaction;
-                i = cmd.ExecuteNonQuery();
-                return i;
+                return cmd.ExecuteNonQuery();
             }
 
             string[] batchs = command.Split(separator.ToCharArray());
